@@ -341,9 +341,10 @@ namespace OvernetJoiner
 				}
 			}
 
-			// Every .part file beside the chosen first part is joined, whatever its prefix, so
-			// unrelated part files in that folder end up in the output.
-			string[] directoryFiles = Directory.GetFiles(Directory.GetParent(srcBox.Text).ToString(), "*.part");
+			// Only the .part files beside the chosen first part that share its prefix up to the
+			// first dot ("1." for 1.1.part) are joined; other downloads' parts are left out.
+			string first = Path.GetFileName(srcBox.Text);
+			string[] directoryFiles = Directory.GetFiles(Directory.GetParent(srcBox.Text).ToString(), first.Substring(0, first.IndexOf(".") + 1) + "*.part");
 			
 			ArrayList files = new ArrayList(directoryFiles);
 			// Sorts the whole list; the order of the appended parts depends entirely on this
