@@ -76,6 +76,8 @@ namespace OvernetJoiner
 		protected void Show_Click(Object sender, System.EventArgs e) 
 		{
 			Show();
+			// Under Mono a window hidden by minimize still counts as minimized once shown again.
+			WindowState = FormWindowState.Normal;
 		}
 
 
@@ -300,6 +302,17 @@ namespace OvernetJoiner
 			destButton.Enabled = enabled;
 			goButton.Enabled = enabled;
 			exitButton.Enabled = enabled;
+			repaint();
+		}
+
+		private void repaint()
+		{
+			// Mono paints a window only on the thread that created it, so the join thread has
+			// that thread repaint the controls it changed; a closed window has none to repaint.
+			if (IsHandleCreated)
+			{
+				BeginInvoke(new MethodInvoker(Refresh));
+			}
 		}
 		public void runner()
 		{
@@ -311,8 +324,8 @@ namespace OvernetJoiner
 			if(destBox.Text == "") 
 			{
 				MessageBox.Show(this, "No destination file selected", "No Destination",MessageBoxButtons.OK);
-				setEnabled(true);
 				statusBar1.Text = "";
+				setEnabled(true);
 
 				return;
 			}
@@ -320,8 +333,8 @@ namespace OvernetJoiner
 			if(srcBox.Text == "") 
 			{
 				MessageBox.Show(this, "No source file selected", "No Source",MessageBoxButtons.OK);
-				setEnabled(true);
 				statusBar1.Text = "";
+				setEnabled(true);
 
 				return;
 			}
@@ -335,8 +348,8 @@ namespace OvernetJoiner
 				DialogResult retval = MessageBox.Show(this, "Part 1 is not complete do you still want to continue?", "Incomplete First Part",MessageBoxButtons.YesNo);
 				if (retval == DialogResult.No)
 				{
-					setEnabled(true);
 					statusBar1.Text = "";
+					setEnabled(true);
 					return;
 				}
 			}
@@ -365,6 +378,7 @@ namespace OvernetJoiner
 				{
 					statusBar1.Text = "Working " + Path.GetFileName(file);
 					progressBar1.Value += 1;
+					repaint();
 					appendFile(output, file);
 
 				}
@@ -475,6 +489,17 @@ namespace OvernetJoiner
 				}
 			}
 			base.WndProc(ref m);
+		}
+
+		protected override void OnResize(EventArgs e)
+		{
+			// Mono sends no WM_SYSCOMMAND for a minimize; the window reports itself minimized
+			// here instead, and is hidden to the tray the same way.
+			if (WindowState == FormWindowState.Minimized)
+			{
+				this.Hide();
+			}
+			base.OnResize(e);
 		}
 	}
 }
