@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace OvernetJoiner.Tests
+{
+	public class JoinTests
+	{
+		[Fact]
+		public void RunnerJoinsOnlyTheChosenDownloadsPartsInNumericOrderOverTheDestination()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(dir);
+			try
+			{
+				byte[] first = Enumerable.Repeat((byte)1, 9728000).ToArray();
+				File.WriteAllBytes(Path.Combine(dir, "1.1.part"), first);
+				File.WriteAllBytes(Path.Combine(dir, "1.2.part"), new byte[] { 2, 2 });
+				File.WriteAllBytes(Path.Combine(dir, "1.3.part"), new byte[] { 3 });
+				File.WriteAllBytes(Path.Combine(dir, "1.10.part"), new byte[] { 10, 10, 10 });
+				File.WriteAllBytes(Path.Combine(dir, "2.1.part"), new byte[] { 99 });
+				string dest = Path.Combine(dir, "joined.bin");
+				File.WriteAllBytes(dest, new byte[first.Length + 100]);
+
+				using (Form1 form = new Form1())
+				{
+					form.Controls.Find("srcBox", true)[0].Text = Path.Combine(dir, "1.1.part");
+					form.Controls.Find("destBox", true)[0].Text = dest;
+					form.runner();
+				}
+
+				byte[] expected = first.Concat(new byte[] { 2, 2, 3, 10, 10, 10 }).ToArray();
+				Assert.Equal(expected, File.ReadAllBytes(dest));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void PartComparerOrdersByPartNumberAndTreatsUnparsableNamesAsEqual()
+		{
+			Form1.PartComparer comparer = new Form1.PartComparer();
+
+			Assert.True(comparer.Compare("/z/1.2.part", "/a/1.10.part") < 0);
+			Assert.True(comparer.Compare("/a/1.10.part", "/z/1.2.part") > 0);
+			Assert.Equal(0, comparer.Compare("/a/1.x.part", "/a/1.2.part"));
+		}
+	}
+}
