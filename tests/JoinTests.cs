@@ -45,6 +45,7 @@ namespace OvernetJoiner.Tests
 
 			Assert.True(comparer.Compare("/z/1.2.part", "/a/1.10.part") < 0);
 			Assert.True(comparer.Compare("/a/1.10.part", "/z/1.2.part") > 0);
+			Assert.True(comparer.Compare("/a/12.3.part", "/a/12.10.part") < 0);
 			Assert.Equal(0, comparer.Compare("/a/1.x.part", "/a/1.2.part"));
 		}
 	}
