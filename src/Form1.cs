@@ -275,8 +275,10 @@ namespace OvernetJoiner
 			progressBar1.Value = 0;
 
 			// The join runs off the event-handling thread so the window keeps repainting during
-			// the long copy.
+			// the long copy; as a background thread it ends with the program when the window is
+			// closed during a join.
 			Thread t = new Thread(new ThreadStart(runner));
+			t.IsBackground = true;
 			t.Start();
 		}
 
@@ -302,62 +304,84 @@ namespace OvernetJoiner
 			destButton.Enabled = enabled;
 			goButton.Enabled = enabled;
 			exitButton.Enabled = enabled;
-			repaint();
 		}
 
-		private void repaint()
+		private void onWindowThread(MethodInvoker code)
 		{
-			// Mono paints a window only on the thread that created it, so the join thread has
-			// that thread repaint the controls it changed; a closed window has none to repaint.
-			if (IsHandleCreated)
+			// Only the thread that created the window may touch its controls, so the join thread
+			// has that thread run the code; a closed window has nothing left to show.
+			if (IsDisposed)
 			{
-				BeginInvoke(new MethodInvoker(Refresh));
+				return;
+			}
+			if (InvokeRequired)
+			{
+				Invoke(code);
+			}
+			else
+			{
+				code();
 			}
 		}
 		public void runner()
 		{
-			statusBar1.Text = "Working";
-			// Disabling the buttons also makes OnClosing ask for confirmation while the join runs.
-			setEnabled(false);
-
-			//verify input
-			if(destBox.Text == "") 
+			// The checks and their dialogs run on the window's thread; an early return there
+			// leaves stop set, and the join ends.
+			bool stop = true;
+			string src = null, dest = null;
+			onWindowThread(delegate
 			{
-				MessageBox.Show(this, "No destination file selected", "No Destination",MessageBoxButtons.OK);
-				statusBar1.Text = "";
-				setEnabled(true);
+				statusBar1.Text = "Working";
+				// Disabling the buttons also makes OnClosing ask for confirmation while the join runs.
+				setEnabled(false);
 
-				return;
-			}
-
-			if(srcBox.Text == "") 
-			{
-				MessageBox.Show(this, "No source file selected", "No Source",MessageBoxButtons.OK);
-				statusBar1.Text = "";
-				setEnabled(true);
-
-				return;
-			}
-
-			FileInfo f = new FileInfo(srcBox.Text);
-			//first file has to be correct size 9.5Mb=9728000
-
-			if(f.Length != 9728000)
-			{
-				// A wrong size only warns; answering Yes joins the parts anyway.
-				DialogResult retval = MessageBox.Show(this, "Part 1 is not complete do you still want to continue?", "Incomplete First Part",MessageBoxButtons.YesNo);
-				if (retval == DialogResult.No)
+				//verify input
+				if(destBox.Text == "") 
 				{
+					MessageBox.Show(this, "No destination file selected", "No Destination",MessageBoxButtons.OK);
 					statusBar1.Text = "";
 					setEnabled(true);
+
 					return;
 				}
+
+				if(srcBox.Text == "") 
+				{
+					MessageBox.Show(this, "No source file selected", "No Source",MessageBoxButtons.OK);
+					statusBar1.Text = "";
+					setEnabled(true);
+
+					return;
+				}
+
+				FileInfo f = new FileInfo(srcBox.Text);
+				//first file has to be correct size 9.5Mb=9728000
+
+				if(f.Length != 9728000)
+				{
+					// A wrong size only warns; answering Yes joins the parts anyway.
+					DialogResult retval = MessageBox.Show(this, "Part 1 is not complete do you still want to continue?", "Incomplete First Part",MessageBoxButtons.YesNo);
+					if (retval == DialogResult.No)
+					{
+						statusBar1.Text = "";
+						setEnabled(true);
+						return;
+					}
+				}
+
+				src = srcBox.Text;
+				dest = destBox.Text;
+				stop = false;
+			});
+			if (stop)
+			{
+				return;
 			}
 
 			// Only the .part files beside the chosen first part that share its prefix up to the
 			// first dot ("1." for 1.1.part) are joined; other downloads' parts are left out.
-			string first = Path.GetFileName(srcBox.Text);
-			string[] directoryFiles = Directory.GetFiles(Directory.GetParent(srcBox.Text).ToString(), first.Substring(0, first.IndexOf(".") + 1) + "*.part");
+			string first = Path.GetFileName(src);
+			string[] directoryFiles = Directory.GetFiles(Directory.GetParent(src).ToString(), first.Substring(0, first.IndexOf(".") + 1) + "*.part");
 			
 			ArrayList files = new ArrayList(directoryFiles);
 			// Sorts the whole list; the order of the appended parts depends entirely on this
@@ -366,19 +390,24 @@ namespace OvernetJoiner
 
 
 			//go to lengthy process!
-			progressBar1.Maximum = directoryFiles.Length;
+			onWindowThread(delegate
+			{
+				progressBar1.Maximum = directoryFiles.Length;
+			});
 
 			FileStream output = null;
 			try
 			{
 				// File.Create truncates an existing destination, so a previous result there is
 				// overwritten.
-				output = File.Create(destBox.Text);
+				output = File.Create(dest);
 				foreach(string file in files)
 				{
-					statusBar1.Text = "Working " + Path.GetFileName(file);
-					progressBar1.Value += 1;
-					repaint();
+					onWindowThread(delegate
+					{
+						statusBar1.Text = "Working " + Path.GetFileName(file);
+						progressBar1.Value += 1;
+					});
 					appendFile(output, file);
 
 				}
@@ -389,7 +418,10 @@ namespace OvernetJoiner
 			catch (Exception e)
 			{
 				// Any error stops the remaining parts, leaving a partial output file behind.
-				MessageBox.Show(this, "Error occurred :" +e.ToString(), "Error Processing", MessageBoxButtons.OK);
+				onWindowThread(delegate
+				{
+					MessageBox.Show(this, "Error occurred :" +e.ToString(), "Error Processing", MessageBoxButtons.OK);
+				});
 			}
 			finally
 			{
@@ -401,8 +433,11 @@ namespace OvernetJoiner
 				}
 			}
 
-			statusBar1.Text = "";
-			setEnabled(true);
+			onWindowThread(delegate
+			{
+				statusBar1.Text = "";
+				setEnabled(true);
+			});
 		}
 
 		public class PartComparer : IComparer

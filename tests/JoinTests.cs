@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace OvernetJoiner.Tests
@@ -7,7 +9,7 @@ namespace OvernetJoiner.Tests
 	public class JoinTests
 	{
 		[Fact]
-		public void RunnerJoinsOnlyTheChosenDownloadsPartsInNumericOrderOverTheDestination()
+		public void GoJoinsOnlyTheChosenDownloadsPartsInNumericOrderOverTheDestination()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(dir);
@@ -22,11 +24,23 @@ namespace OvernetJoiner.Tests
 				string dest = Path.Combine(dir, "joined.bin");
 				File.WriteAllBytes(dest, new byte[first.Length + 100]);
 
+				// Go joins on a thread of its own, which here throws if it touches a control itself.
+				Control.CheckForIllegalCrossThreadCalls = true;
 				using (Form1 form = new Form1())
 				{
+					form.Show();
 					form.Controls.Find("srcBox", true)[0].Text = Path.Combine(dir, "1.1.part");
 					form.Controls.Find("destBox", true)[0].Text = dest;
-					form.runner();
+					Button go = (Button)form.Controls.Find("goButton", true)[0];
+					int changes = 0;
+					go.EnabledChanged += delegate { changes++; };
+					go.PerformClick();
+					// The join disables Go, then enables it again when it is done.
+					for (int i = 0; changes < 2 && i < 1000; i++)
+					{
+						Application.DoEvents();
+						Thread.Sleep(10);
+					}
 				}
 
 				byte[] expected = first.Concat(new byte[] { 2, 2, 3, 10, 10, 10 }).ToArray();
