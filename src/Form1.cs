@@ -452,8 +452,7 @@ namespace OvernetJoiner
 					// Takes the text between the first and the last dot, so "1.12.part" and
 					// "12.12.part" yield "12" and parts sort by number rather than as text, where
 					// "1.10" would come before "1.2".
-					string s1substr = s1.Substring(s1.IndexOf(".")+1,s1.LastIndexOf(".")-s1.IndexOf(".")-1);
-					int i1 = Int32.Parse(s1substr);
+					int i1 = Int32.Parse(s1.Substring(s1.IndexOf(".")+1,s1.LastIndexOf(".")-s1.IndexOf(".")-1));
 					int i2 = Int32.Parse(s2.Substring(s2.IndexOf(".")+1,s2.LastIndexOf(".")-s2.IndexOf(".")-1));
 
 					// Part numbers are file-name integers, so the difference cannot realistically
