@@ -510,8 +510,7 @@ namespace OvernetJoiner
 		{
 			if (m.Msg == WM_SYSCOMMAND)
 			{
-				IntPtr wparam = m.WParam;
-				int code = wparam.ToInt32();
+				int code = m.WParam.ToInt32();
 
 				switch(code)
 				{
